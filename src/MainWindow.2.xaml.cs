@@ -734,7 +734,7 @@ namespace cyvolio
 				return "\t\t\t\t\t\t\t";
 			}
 			choboDataCollection CC = (choboDataCollection)LB2.ItemsSource;
-			return CC[Index].d0 + "\t" + CC[Index].d1 + "\t" + CC[Index].d2 + "\t" + CC[Index].d3 + "\t" + CC[Index].d4 + "\t" + CC[Index].d5 + "\t" + CC[Index].d6 + "\t";
+			return CC[Index].d0 + "\t" + CC[Index].d1 + "\t" + CC[Index].d2 + "\t" + CC[Index].d3 + "\t" + CC[Index].d4 + "\t" + CC[Index].d5 + "\t" + CC[Index].d6 + "\t" + CC[Index].d7 + "\t";
 		}
 		#endregion
 	}

@@ -545,7 +545,7 @@ namespace cyvolio
             }
             else
             {
-                choboData cd0 = new choboData();
+                choboData cd0 = ((choboDataCollection)LB1.ItemsSource)[0];
 
                 choboDataCollection dcol = (choboDataCollection)LB1.ItemsSource;
                 if (string.Compare(cd0.d0, string.Format("{0:yyyy/MM/dd}", dp_Kikan3.SelectedDate)) == 1)

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace cyvolio
+{
+    public partial class App : Application
+    {
+    }
+}
