@@ -33,21 +33,21 @@ namespace cyvolio
             int s = Math.Max(cb_KamoS.SelectedIndex, 0);
             int k = Math.Max(CB_Kamo.SelectedIndex, 0);
 
-            // 借方を先に空にしておくと、SetZ_RS は貸方が未選択のまま呼ばれない
-            cb_KamoR.Items.Clear();
-            cb_KamoS.Items.Clear();
-            CB_Kamo.Items.Clear();
-            for (int i = 0; i < 97; i++)
+            // 借方を先に空にし、最後に選ぶので、SetZ_RS は貸方が未選択のまま先へ進まない
+            ComboBox[] cbs = { cb_KamoR, cb_KamoS, CB_Kamo };
+            foreach (ComboBox cb in cbs)
             {
-                cb_KamoS.Items.Add(i.ToString("00") + kamoName[i]);
-                CB_Kamo.Items.Add(i.ToString("00") + kamoName[i]);
+                cb.Items.Clear();
+            }
+            foreach (ComboBox cb in cbs)
+            {
+                for (int i = 0; i < 97; i++)
+                {
+                    cb.Items.Add(i.ToString("00") + kamoName[i]);
+                }
             }
             cb_KamoS.SelectedIndex = s;
             CB_Kamo.SelectedIndex = k;
-            for (int i = 0; i < 97; i++)
-            {
-                cb_KamoR.Items.Add(i.ToString("00") + kamoName[i]);
-            }
             cb_KamoR.SelectedIndex = r;
         }
         #endregion
