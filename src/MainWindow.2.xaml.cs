@@ -420,6 +420,7 @@ namespace cyvolio
 		}
 		private void LB1Item_ClipboardCopySet(MouseButtonEventArgs e)
 		{
+			if (LB1.SelectedIndex == -1) return;
 			int pos = (int)e.GetPosition(LB1).X;
 			int Idx = -1;
 			if (pos > 0) Idx = 0;

@@ -361,7 +361,7 @@ namespace cyvolio
                 StackPanel psp = new StackPanel();
                 psp.Margin = new Thickness(70, 30, 30, 30);
                 psp.Children.Add(SetLine_LB3(tb_trgFileName.Text + "\t\t\t" + (t + 1).ToString() + "/" + n.ToString() + "\t\t", 1));
-                printTitle(cb_Mode.SelectedItem.ToString(), psp);
+                printTitle(cb_Mode.SelectedItem.ToString() + (cb_Mode.SelectedIndex == 1 ? "　" + CB_Kamo.SelectedItem : ""), psp);
                 psp.Children.Add(printRow(tmp, head));
                 printLine(psp);
                 for (int i = t * maxL; i < rows.Count && i < (t + 1) * maxL; i++)

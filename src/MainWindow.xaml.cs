@@ -712,7 +712,7 @@ namespace cyvolio
             cb_KamoS.SelectedIndex = int.Parse(itemSplit[4].Substring(0, 2));
             // A tax field of two full-width spaces marks an entry with no tax category and is
             // handled apart from real category names.
-            if (itemSplit[6] == "　　") { cb_Zei.SelectedItem = 0; }
+            if (itemSplit[6] == "　　") { cb_Zei.SelectedIndex = 0; }
             else { cb_Zei.SelectedItem = itemSplit[6]; }
         }
         /// <summary>
