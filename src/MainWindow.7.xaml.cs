@@ -341,19 +341,19 @@ namespace cyvolio
             {
                 rows.Add(cc[i]);
             }
-            printRows(doc, LB1.ItemTemplate, ((choboDataCollection)LB1H.ItemsSource)[0], rows);
+            printRows(doc, cb_Mode.SelectedItem.ToString(), LB1.ItemTemplate, ((choboDataCollection)LB1H.ItemsSource)[0], rows);
         }
 
         private void printLB2(FixedDocument doc)
         {
             List<choboData> rows = LB2.Items.Cast<choboData>().ToList();
-            printRows(doc, LB2.ItemTemplate, ((choboDataCollection)LB2H.ItemsSource)[0], rows);
+            printRows(doc, cb_Mode.SelectedItem.ToString() + "　" + CB_Kamo.SelectedItem, LB2.ItemTemplate, ((choboDataCollection)LB2H.ItemsSource)[0], rows);
         }
 
         /// <summary>
         /// printLB3 と同じ体裁で、1ページ maxL 行ずつリストのテンプレート（0.7倍）で描く
         /// </summary>
-        private void printRows(FixedDocument doc, DataTemplate tmp, choboData head, List<choboData> rows)
+        private void printRows(FixedDocument doc, string title, DataTemplate tmp, choboData head, List<choboData> rows)
         {
             int n = (rows.Count + maxL - 1) / maxL;
             for (int t = 0; t < n; t++)
@@ -361,7 +361,7 @@ namespace cyvolio
                 StackPanel psp = new StackPanel();
                 psp.Margin = new Thickness(70, 30, 30, 30);
                 psp.Children.Add(SetLine_LB3(tb_trgFileName.Text + "\t\t\t" + (t + 1).ToString() + "/" + n.ToString() + "\t\t", 1));
-                printTitle(cb_Mode.SelectedItem.ToString() + (cb_Mode.SelectedIndex == 1 ? "　" + CB_Kamo.SelectedItem : ""), psp);
+                printTitle(title, psp);
                 psp.Children.Add(printRow(tmp, head));
                 printLine(psp);
                 for (int i = t * maxL; i < rows.Count && i < (t + 1) * maxL; i++)
