@@ -23,6 +23,7 @@ namespace cyvolio
 		private void bu_Kityou_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
 		{
 			if (LB1.SelectedIndex == -1) return;
+			if (dp_Date.SelectedDate == null) return;
 			string[] s = GetLine_LB1(LB1.SelectedIndex).Split('\t');
 			string mt = s[0] + "\r" + s[2] + "\r" + s[4] + "\r" + s[3] + "\r" + s[5] + " " + s[6];
 
@@ -39,8 +40,8 @@ namespace cyvolio
 
 			if (MessageBox.Show("選択されている行を修正しますか？\r" + "\r" + mt + "\r  ↓\r" + mm, "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
 			{
-				SetKInput(LB1.SelectedIndex); //同じ行を見つけて削除することからスタート
-				Add_History("修正\r" + mt.Replace("\r", " ") + "\r" + mm.Replace("\r", " "));
+				if (SetKInput(LB1.SelectedIndex)) //同じ行を見つけて削除することからスタート
+					Add_History("修正\r" + mt.Replace("\r", " ") + "\r" + mm.Replace("\r", " "));
 			}
 		}
 		private void Add_incD()
@@ -80,7 +81,7 @@ namespace cyvolio
 		{
 			if (cb_IncM.IsChecked == true) cb_IncM.IsChecked = false;
 		}
-		private void SetKInput(int KIdx)
+		private bool SetKInput(int KIdx)
 		{
 			/* KIdx：もとの編集データを削除する時の行 */
 
@@ -95,24 +96,30 @@ namespace cyvolio
 
 			t = t.Replace(",", "");
 			m = m.Replace("\t", "");
+			if (dp_Date.SelectedDate == null)
+			{
+				MessageBox.Show("日付を入力してください");
+				dp_Date.Focus();
+				return false;
+			}
 			if (t == "")
 			{
 				MessageBox.Show("金額を入力してください");
 				tx_Kingaku.Focus();
-				return;	
+				return false;
 			}
 			long l;
 			if (!long.TryParse(t, out l))
 			{
 				MessageBox.Show("金額欄に正しい金額を入力してください");
 				tx_Kingaku.Focus();
-				return;	
+				return false;
 			}
 			if (cb_KamoR.SelectedIndex == cb_KamoS.SelectedIndex)
 			{
 				MessageBox.Show("貸借の勘定科目が同じです");
 				cb_KamoR.Focus();
-				return;	
+				return false;
 			}
 
 			string CheckLine = s + "\t" + long.Parse(t).ToString("#,0") + "\t" + kr  + "\t" + m + "\t" + ks + "\t" + long.Parse(t).ToString("#,0") + "\t" + z + "\t";									// 記帳しようとしている行
@@ -131,6 +138,7 @@ namespace cyvolio
 			int Idx;
 			string Lin, LinDate;
 			int IdxStop = -1;
+			choboData org = null;	//日付を変えて修正する時に先に削除した行
 			if (LB1.Items.Count > 0)
 			{
 				if (KIdx != -1)
@@ -144,6 +152,7 @@ namespace cyvolio
 					}
 					else
 					{
+						org = cc[KIdx];
 						cc.RemoveAt(KIdx);		//先に不整合の行を削除して位置を変えておく
 						IdxStop = -1;							  //最終行に挿入する
 					}
@@ -165,14 +174,14 @@ namespace cyvolio
 							if (CheckLine == Lin)
 							{
 								MessageBox.Show("同じ日に全く同じ内容の記帳はできません");
-								return;	//全く同じ
+								if (org != null) { cc.Insert(KIdx, org); LB1.SelectedIndex = KIdx; }	//先に削除した行を戻す
+								return false;	//全く同じ
 							}
-							IdxStop = Idx + 1;
-							break;	//日付が同じ
+							if (IdxStop == -1) IdxStop = Idx + 1;	//日付が同じ（その日の最後の行の後。同じ日の行はすべて比べる）
 						}
 						if (Flag > 0)
 						{
-							IdxStop = Idx + 1;
+							if (IdxStop == -1) IdxStop = Idx + 1;
 							break;	//前の日付になった
 						}
 					}
@@ -196,6 +205,7 @@ namespace cyvolio
 			edFlag = 1;
 			menu_Save.Visibility = Visibility.Visible;
 			dp_Date.Focus();
+			return true;
 		}
 		private void cb_KamoR_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
@@ -217,6 +227,7 @@ namespace cyvolio
 		{
 			if (cb_Zei.Items.Count < 1) return;
 			if (cb_KamoR.SelectedItem == null) return;
+			if (cb_KamoS.SelectedItem == null) return;
 			int kl, kr;
 			string strTmp = "";
 			kl = int.Parse(((string)cb_KamoR.SelectedItem).Substring(0, 2));

@@ -181,7 +181,7 @@ namespace cyvolio
                         if (buff.IndexOf("Ver1100") > -1)
                         {
                             buff = idpReader.ReadLine();
-                            while (buff != "}")
+                            while (buff != "}" && buff != null)
                             {
                                 buff = idpReader.ReadLine();
                             }
@@ -304,9 +304,9 @@ namespace cyvolio
 
             for (int i = 0; i < fName.Length; i++)
             {
-                sExt = fName[i].Substring(fName[i].LastIndexOf(".")).ToLower();
-                result = fName[i].Substring(fName[i].LastIndexOf("\\") + 1);
-                trgNa = result.Substring(0, result.LastIndexOf("."));
+                sExt = System.IO.Path.GetExtension(fName[i]).ToLower();
+                result = System.IO.Path.GetFileName(fName[i]);
+                trgNa = System.IO.Path.GetFileNameWithoutExtension(result);
 
                 if (sExt == ".ns会計")
                 {
@@ -453,6 +453,7 @@ namespace cyvolio
                 }
                 catch
                 {
+                    RetPath = System.Environment.GetCommandLineArgs()[0].Substring(0, 3);
                 }
             }
             return RetPath;

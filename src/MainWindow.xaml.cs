@@ -497,6 +497,7 @@ namespace cyvolio
                 brush.ImageSource = Imaging.CreateBitmapSourceFromHBitmap(ip, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                 btn.Background = brush;
                 DeleteObject(ip);
+                bmp.Dispose();
             }
         }
         /// <summary>
@@ -518,6 +519,7 @@ namespace cyvolio
                 brush.ImageSource = Imaging.CreateBitmapSourceFromHBitmap(ip, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                 btn.Background = brush;
                 DeleteObject(ip);
+                bmp.Dispose();
             }
         }
 
@@ -729,6 +731,7 @@ namespace cyvolio
                 dp_Date.IsDropDownOpen = true;
             }
 
+            if (dp_Date.SelectedDate == null) return;
             if (Keyboard.Modifiers == ModifierKeys.Shift)
             {
                 switch (e.Key)
@@ -795,7 +798,7 @@ namespace cyvolio
                 // back to a single posting.
                 if (m.Length != 12)
                 {
-                    tx_Kingaku.Text.Replace("*", "");
+                    tx_Kingaku.Text = tx_Kingaku.Text.Replace("*", "");
                     bu_Kityou_Click_Sub();
                     return;
                 }
