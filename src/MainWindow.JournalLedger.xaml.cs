@@ -462,7 +462,7 @@ namespace cyvolio
 		}
 		#endregion
 
-		#region kamoV
+		#region 元帳
 
 		private void CB_Kamo_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{

@@ -20,7 +20,7 @@ namespace cyvolio
             int i, ii, j, k;
             string title = "";
             long tot;
-            string boderiline = "-";
+            string borderLine = "-";
 
 
             if (dp_Kikan3.SelectedDate.ToString() == "")
@@ -187,13 +187,13 @@ namespace cyvolio
             }
 
             //ﾍﾞｰｽ線
-            INSERT_BORDER_LINE(boderiline);
+            INSERT_BORDER_LINE(borderLine);
 
             i = 0;
             INSERT_GOUKEI_LINE(i);
 
             //ﾍﾞｰｽ線
-            INSERT_BORDER_LINE(boderiline);
+            INSERT_BORDER_LINE(borderLine);
 
             for (i = 20; i <= 39; i++)
             {
@@ -212,12 +212,12 @@ namespace cyvolio
             INSERT_GOUKEI_LINE(i);
 
             //ﾍﾞｰｽ線
-            INSERT_BORDER_LINE(boderiline);
+            INSERT_BORDER_LINE(borderLine);
             i = 1;
             INSERT_GOUKEI_LINE(i);
 
             //ﾍﾞｰｽ線
-            INSERT_BORDER_LINE(boderiline);
+            INSERT_BORDER_LINE(borderLine);
             if (hkFlag != 2)
             {
                 LB3.Items.Add(SetLine_LB3("【　損　益　計　算　書　】\t\t\t\t\t", 1));
@@ -234,23 +234,23 @@ namespace cyvolio
             }
 
             //ﾍﾞｰｽ線
-            INSERT_BORDER_LINE(boderiline);
+            INSERT_BORDER_LINE(borderLine);
             i = 2;
             INSERT_GOUKEI_LINE(i);
 
             //ﾍﾞｰｽ線
-            INSERT_BORDER_LINE(boderiline);
+            INSERT_BORDER_LINE(borderLine);
             for (i = 50; i <= 59; i++)
             {
                 INSERT_KAMO_LINE(i);
             }
             //ﾍﾞｰｽ線
-            INSERT_BORDER_LINE(boderiline);
+            INSERT_BORDER_LINE(borderLine);
             i = 3;
             INSERT_GOUKEI_LINE(i);
 
             //ﾍﾞｰｽ線
-            INSERT_BORDER_LINE(boderiline);
+            INSERT_BORDER_LINE(borderLine);
 
             //活動成果の結果を表示  別区分は表示しない
             if (hkFlag != 2)
@@ -258,7 +258,7 @@ namespace cyvolio
                 i = 5;
                 INSERT_GOUKEI_LINE(i);
                 //ﾍﾞｰｽ線
-                INSERT_BORDER_LINE(boderiline);
+                INSERT_BORDER_LINE(borderLine);
             }
 
 
@@ -270,17 +270,17 @@ namespace cyvolio
             }
 
             //ﾍﾞｰｽ線
-            INSERT_BORDER_LINE(boderiline);
+            INSERT_BORDER_LINE(borderLine);
             i = 4;
             INSERT_GOUKEI_LINE(i);
             //ﾍﾞｰｽ線
-            INSERT_BORDER_LINE(boderiline);
+            INSERT_BORDER_LINE(borderLine);
 
 
             i = 6;
             INSERT_GOUKEI_LINE(i);
             //ﾍﾞｰｽ線
-            INSERT_BORDER_LINE(boderiline);
+            INSERT_BORDER_LINE(borderLine);
 
 
             for (i = 90; i <= 91; i++)
@@ -288,32 +288,32 @@ namespace cyvolio
                 INSERT_KAMO_LINE(i);
             }
             //ﾍﾞｰｽ線
-            INSERT_BORDER_LINE(boderiline);
+            INSERT_BORDER_LINE(borderLine);
             if (hkFlag == 0)
             {
                 i = 7;
                 INSERT_GOUKEI_LINE(i);
                 //ﾍﾞｰｽ線
-                INSERT_BORDER_LINE(boderiline);
+                INSERT_BORDER_LINE(borderLine);
 
                 for (i = 92; i <= 93; i++)
                 {
                     INSERT_KAMO_LINE(i);
                 }
                 //ﾍﾞｰｽ線
-                INSERT_BORDER_LINE(boderiline);
+                INSERT_BORDER_LINE(borderLine);
                 i = 8;
                 INSERT_GOUKEI_LINE(i);
 
                 //ﾍﾞｰｽ線
-                INSERT_BORDER_LINE(boderiline);
+                INSERT_BORDER_LINE(borderLine);
 
                 for (i = 94; i <= 94; i++)
                 {
                     INSERT_KAMO_LINE(i);
                 }
                 //ﾍﾞｰｽ線
-                INSERT_BORDER_LINE(boderiline);
+                INSERT_BORDER_LINE(borderLine);
 
             }
 
@@ -324,13 +324,13 @@ namespace cyvolio
             {
 
                 //ﾍﾞｰｽ線
-                INSERT_BORDER_LINE(boderiline);
+                INSERT_BORDER_LINE(borderLine);
 
                 i = 10;
                 INSERT_GOUKEI_LINE(i);
 
                 //ﾍﾞｰｽ線
-                INSERT_BORDER_LINE(boderiline);
+                INSERT_BORDER_LINE(borderLine);
 
                 //総額の表示
                 i = 12;

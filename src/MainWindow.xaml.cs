@@ -424,13 +424,13 @@ namespace cyvolio
         /// first match anywhere below the given object is returned. It returns null if there is no
         /// match or the object is null.
         /// </summary>
-        private T FindVisualChild<T>(DependencyObject depencencyObject) where T : DependencyObject
+        private T FindVisualChild<T>(DependencyObject dependencyObject) where T : DependencyObject
         {
-            if (depencencyObject != null)
+            if (dependencyObject != null)
             {
-                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(depencencyObject); i++)
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(dependencyObject); i++)
                 {
-                    var child = VisualTreeHelper.GetChild(depencencyObject, i);
+                    var child = VisualTreeHelper.GetChild(dependencyObject, i);
 
                     var result = (child as T) ?? FindVisualChild<T>(child);
                     if (result != null)
