@@ -66,7 +66,6 @@ namespace cyvolio
         // =========================================================================
         // 科目名初期化
         // =========================================================================
-        // 科目名初期化
         private void SetdefKamoName(int Flag)
         {
             string nm = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".Assets.kamo00" + hkFlag.ToString() + ".txt";
@@ -382,7 +381,7 @@ namespace cyvolio
                         sBuf = idpReader.ReadLine();             // 会計メッセージ位置
                         if (int.TryParse(sBuf, out int buffMsg2705))
                         {
-                            msg2705 = int.Parse(sBuf);
+                            msg2705 = buffMsg2705;
                         }
                     }
                 }

@@ -32,7 +32,6 @@ namespace cyvolio
 			tt = tx_Kingaku.Text;
 			long tl;
 			if (!long.TryParse(tt, out tl)) return;
-			tl = long.Parse(tt);
 			tt = tl.ToString("#,0");
 			mm = ss + "\r" + cb_KamoR.Text + "\r" + cb_KamoS.Text + "\r" + tx_Tekiyou.Text + "\r" + tt + " " + cb_Zei.Text;
 
@@ -108,8 +107,7 @@ namespace cyvolio
 				tx_Kingaku.Focus();
 				return false;
 			}
-			long l;
-			if (!long.TryParse(t, out l))
+			if (!long.TryParse(t, out _))
 			{
 				MessageBox.Show("金額欄に正しい金額を入力してください");
 				tx_Kingaku.Focus();
@@ -495,7 +493,6 @@ namespace cyvolio
 			if (dp_Kikan2.SelectedDate != null)
 			{
 				string misMatch = "範囲外です。通期で表示します";
-				choboData et = new choboData();
 				choboDataCollection cc = (choboDataCollection)LB1.ItemsSource;
 				if (String.Compare(cc[0].d0, string.Format("{0:yyyy/MM/dd}", dp_Kikan2.SelectedDate)) == 1)
 				{
@@ -542,7 +539,7 @@ namespace cyvolio
 			string d, g, te, i, o;
 			long z;
 			long iz = 0, oz = 0;
-			int j, jFlag;
+			int jFlag;
 
 			choboData et = new choboData();
 			LB2.ItemsSource = new choboDataCollection();

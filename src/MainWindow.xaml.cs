@@ -469,7 +469,7 @@ namespace cyvolio
         {
             Button btn = (Button)sender;
             Int32 i;
-            string imageName = (string)((Button)sender).Tag;
+            string imageName = (string)btn.Tag;
             Uri fileUri = new Uri("Assets/" + imageName, UriKind.Relative);
 
             using (System.IO.Stream st = Application.GetResourceStream(fileUri).Stream)
@@ -507,7 +507,7 @@ namespace cyvolio
         private void button_Leave_Sub(object sender)
         {
             Button btn = (Button)sender;
-            string imageName = (string)((Button)sender).Tag;
+            string imageName = (string)btn.Tag;
             Uri fileUri = new Uri("Assets/" + imageName, UriKind.Relative);
 
             using (System.IO.Stream st = Application.GetResourceStream(fileUri).Stream)
