@@ -408,8 +408,9 @@ namespace cyvolio
             ListBox lb = LB1;
             if (cb_Mode.SelectedIndex == 1) lb = LB2;
             if (cb_Mode.SelectedIndex == 2) lb = LB3;
-            for (int i = lb.SelectedIndex + 1; i < lb.Items.Count; i++)
+            for (int n = 1; n <= lb.Items.Count; n++)
             {
+                int i = (lb.SelectedIndex + n) % lb.Items.Count;
                 string s;
                 if (lb == LB1) s = GetLine_LB1(i);
                 else if (lb == LB2) s = GetLine_LB2(i);
